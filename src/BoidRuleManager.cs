@@ -65,14 +65,48 @@ public class BoidRuleManager : MonoBehaviour
 
     // 各ruleのアルゴリズム
     void ApplyRule1(){
-        
+        for(int i=0; i<pop; i++){
+            Vector3 center = new Vector3();
+            int seen = 0;
+            for(int j=0; j<pop; j++){
+                if(j != i && Vector3.Distance(boid[i].pos,boid[j].pos)<boid[i].vision_space){
+                    center = center+boid[j].pos;
+                    seen++;
+                }
+            }
+            if(seen>0){
+                center = center/seen;
+                boid[i].SetVelocity(boid[i].vel+(center-boid[i].pos)*c1);
+            }
+        }
     }
     
     void ApplyRule2(){
-        
+        for(int i=0; i<pop; i++){
+            Vector3 v = boid[i].vel;
+            for(int j=0; j<pop; j++){
+                if(j != i && Vector3.Distance(boid[i].pos,boid[j].pos)<boid[i].neighbor_space){
+                    v = v+(boid[i].pos-boid[j].pos)*c2;
+                }
+            }
+            boid[i].SetVelocity(v);
+        }
     }
 
     void ApplyRule3(){
-        
+        for(int i=0; i<pop; i++){
+            Vector3 mean_vel = new Vector3();
+            int seen = 0;
+            for(int j=0; j<pop; j++){
+                if(j != i && Vector3.Distance(boid[i].pos,boid[j].pos)<boid[i].vision_space){
+                    mean_vel = mean_vel+boid[j].vel;
+                    seen++;
+                }
+            }
+            if(seen>0){
+                mean_vel = mean_vel/seen;
+                boid[i].SetVelocity(boid[i].vel+(mean_vel-boid[i].vel)*c3);
+            }
+        }
     }
 }
