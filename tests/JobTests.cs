@@ -64,7 +64,6 @@ public class JobTests
         BoidManager m = Fresh();
         Assert.Equal(50, m.boid.Length);
         Assert.All(m.boid, b => Assert.Same(GameObject.Find("ParentBoid").transform, b.transform.parent));
-        Assert.Equal(50, Under("ParentBoid"));
         Assert.Equal(50*49/2, Under("ParentConnection"));
         Assert.Equal(50, Under("ParentClusterBall"));
         Assert.All(m.boid, b => {

@@ -68,7 +68,6 @@ namespace UnityEngine
             copy.transform.rotation = original.transform.rotation;
             copy.transform.localScale = original.transform.localScale;
             copy.transform.parent = parent;
-            copy.SetActive(original.activeSelf);
             foreach(Component component in original.components) copy.components.Add(component.CopyTo(copy));
             return copy;
         }
