@@ -94,7 +94,7 @@ public class BoidManager : MonoBehaviour
             if(cls_count < countmax){
                 cls_sum+=ana.csum;
                 // The mean is taken over at most countmax frames and stays fixed after that.
-                cls_mean=cls_sum/((float)cls_count+1);
+                cls_mean=cls_sum/(cls_count+1);
                 cls_count++;
                 if(num_make_friends>=1){make_friends_frame++;}
             }
